@@ -1,0 +1,4 @@
+namespace IxleNor.Core.Daw.Cubase;
+
+///<inheritdoc />
+public sealed record CubaseTrackList(IReadOnlyList<(int Index, string Name)> Tracks) : CubaseInbound;

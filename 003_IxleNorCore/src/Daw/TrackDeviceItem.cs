@@ -1,0 +1,1 @@
+namespace IxleNor.Core.Daw;

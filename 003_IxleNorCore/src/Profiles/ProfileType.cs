@@ -1,0 +1,13 @@
+namespace IxleNor.Core.Profiles
+{
+	/// <summary>
+	/// Where a profile came from.
+	/// </summary>
+	public enum ProfileType
+	{
+		Raw,
+		Ai,
+		User,
+		Garrotia
+	}
+}
