@@ -13,4 +13,5 @@ public enum ControlBehaviorType
     Toggle = 5,
     Momentary = 6,
     ABToggle = 7,
+    Latched = 8,
 }

@@ -1,6 +1,19 @@
 namespace IxleNor.Core.Daw;
 
 /// <summary>
+/// A boolean mixer switch (mute/solo): <see cref="On"/> is the current state and
+/// <see cref="Available"/> whether the target exists and exposes the switch reliably
+/// (master/clips have neither). Unavailable means read-only.
+/// </summary>
+public readonly record struct MixerToggle(bool On, bool Available)
+{
+    /// <summary>
+    /// Fallback for targets without a switch: off and read-only.
+    /// </summary>
+    public static MixerToggle None { get; } = new(false, false);
+}
+
+/// <summary>
 /// Read-model of the selected track's mixer surface, keyed by semantic targets.
 /// </summary>
 /// <param name="TrackIndex">Selected track index; -1 until the host reports one.</param>
@@ -44,4 +57,9 @@ public sealed record TrackMixerState(
         MixerTarget.Solo => Solo,
         _ => MixerToggle.None,
     };
+
+    // Surface count says "no controls" when every fader/pan/toggle view is missing.
+    public bool HasAnyControl =>
+        Volume.Enabled || Pan.Enabled || MainVolume.Enabled || Mute.Available || Solo.Available
+        || Sends.Any(send => send.Enabled);
 }

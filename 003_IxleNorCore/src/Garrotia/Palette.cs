@@ -39,8 +39,8 @@ public static class HuePalette
 	/// </summary>
 	public static AccentPalette From(double hue, PaletteTone tone) =>
 		new(
-			primary: Oklab.ToRgb(tone.PrimaryLightness, tone.PrimaryChroma, hue),
-			secondary: Oklab.ToRgb(tone.SecondaryLightness, tone.SecondaryChroma, hue));
+			Primary: Oklab.ToRgb(tone.PrimaryLightness, tone.PrimaryChroma, hue),
+			Secondary: Oklab.ToRgb(tone.SecondaryLightness, tone.SecondaryChroma, hue));
 
 	/// <summary>
 	/// Keeps <paramref name="primaryRgb"/> as the primary ring and derives the secondary

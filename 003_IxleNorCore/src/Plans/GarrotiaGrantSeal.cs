@@ -1,5 +1,4 @@
 using System.Globalization;
-using IxleNor.Core.Security;
 
 namespace IxleNor.Core.Plans;
 

@@ -112,7 +112,7 @@ public static class GarrotiaPageProjection
     /// Buttons keep the press behaviors they support; any other behavior falls back to Toggle.
     /// </summary>
     private static ControlBehaviorType ButtonBehavior(ControlBehaviorType persisted)
-        => persisted is ControlBehaviorType.Momentary or ControlBehaviorType.Moment or ControlBehaviorType.OnOff
+        => persisted is ControlBehaviorType.Momentary or ControlBehaviorType.Toggle
             ? persisted
             : ControlBehaviorType.Toggle;
 

@@ -16,7 +16,15 @@ public enum ScanStatus
     ScannedWithError = 4,
     Parsed = 5,
     ParsedWithError = 6,
-    Deleted = 7
+    Deleted = 7,
+
+    // Everything below Finished counts as pending.
+    ScanningStarted = 8,
+    Finished = 9,
+    FinishedWithVulnerabilities = 10,
+    Failed = 11,
+    FailedWithVulnerabilities = 12,
+    PendingDeletion = 13
 }
 
 /// <summary>
@@ -27,7 +35,8 @@ public enum ScannerState
     Idle,
     Scanning,
     Done,
-    Rescan
+    Rescan,
+    Initializing
 }
 
 /// <summary>

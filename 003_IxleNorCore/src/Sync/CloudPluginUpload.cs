@@ -71,7 +71,7 @@ public static class CloudPluginUpload
     /// </summary>
     public static bool IsUploadCandidate(Plugins.Plugin plugin) =>
         !plugin.ScanningFailed
-        && plugin.SyncStatus == SyncStatus.Unknown
+        && plugin.SyncStatus == SyncStatus.NotChecked
         && IsKnownToCloud(plugin.Format)
         && !string.IsNullOrWhiteSpace(plugin.Name)
         && !string.IsNullOrWhiteSpace(plugin.Vendor)

@@ -1,4 +1,4 @@
-using IxleNor.Core.Controllers.Layout;
+using IxleNor.Core.Controllers;
 
 namespace IxleNor.Core.Controllers.Definitions;
 

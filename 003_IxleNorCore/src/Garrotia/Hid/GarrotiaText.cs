@@ -68,4 +68,8 @@ public static partial class GarrotiaText
         string kept = EnforceAscii(input);
         return kept.Length <= maxLength ? kept : kept.Substring(0, maxLength);
     }
+
+    /// <summary>Drops every character outside 0x20 through 0x7E.</summary>
+    public static string EnforceAscii(string input)
+        => string.Concat(input.Where(static c => c is >= ' ' and <= '~'));
 }
