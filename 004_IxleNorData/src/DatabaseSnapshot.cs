@@ -18,6 +18,18 @@ public static class DatabaseSnapshot
     }
 
     /// <summary>
+    /// A full copy for another channel's database, less the auth tokens of whoever signed in
+    /// here.
+    /// </summary>
+    public static void CreateWithoutCredentials(string sourcePath, string destinationPath)
+    {
+        Copy(sourcePath, destinationPath);
+        using var connection = new SqliteConnection(ConnectionString(destinationPath));
+        connection.Open();
+        ExecuteIfTableExists(connection, "AuthTokens", "DELETE FROM AuthTokens");
+    }
+
+    /// <summary>
     /// Copies the database without ever opening the live file for writing. Opening a WAL
     /// database read-write just to copy it would write to the live file on close, which
     /// is exactly what the support backup must avoid.

@@ -139,7 +139,7 @@ public class IxleNorDbContext : DbContext
         // The fallback always targets the stable-channel database, whatever channel the app runs
         // under.
         var connectionString = AppEnvironment.GetSqliteConnectionString(
-            ChannelDatabaseName.For("tallavik", ReleaseChannel.Stable));
+            ChannelDatabaseName.For("tallavik", ReleaseChannel.Production));
         optionsBuilder.UseSqlite(connectionString);
     }
 

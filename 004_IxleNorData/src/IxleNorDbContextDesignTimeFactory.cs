@@ -24,7 +24,7 @@ public class IxleNorDbContextDesignTimeFactory :
 
         var optionsBuilder = new DbContextOptionsBuilder<IxleNorDbContext>();
         optionsBuilder.UseSqlite(AppEnvironment.GetSqliteConnectionString(
-            ChannelDatabaseName.For("tallavik", ReleaseChannel.Dev)));
+            ChannelDatabaseName.For("tallavik", ReleaseChannel.Debug)));
 
         return new IxleNorDbContext(optionsBuilder.Options);
     }

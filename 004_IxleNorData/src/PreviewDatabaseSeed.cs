@@ -1,7 +1,5 @@
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
-using IxleNor.Core.Crypto;
-using IxleNor.Core.Entities;
 using IxleNor.Core.FeatureGates;
 
 namespace IxleNor.Data;

@@ -246,9 +246,9 @@ public class SqlitePluginRepository : IPluginRepository
             // fetched again, and drops its status row. Statuses other than Completed are left as
             // they are.
             if (shouldUpdateArtwork && 
-                existing.SyncStatus == SyncStatus.Completed)
+                existing.SyncStatus == SyncStatus.Checked)
             {
-                existing.SyncStatus = SyncStatus.None;
+                existing.SyncStatus = SyncStatus.NotChecked;
                 var status = await db.PluginSyncStatuses
                     .FirstOrDefaultAsync(x => x.PluginId == existing.Id);
                 if (status is not null)

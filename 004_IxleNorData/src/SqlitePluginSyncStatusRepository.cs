@@ -31,7 +31,7 @@ public class SqlitePluginSyncStatusRepository : IPluginSyncStatusRepository
         var contributable = CloudPluginUpload.ContributableFormats;
         return await db.Plugins
             .Where(p => !p.ScanningFailed
-                        && p.SyncStatus == SyncStatus.Unclassified
+                        && p.SyncStatus == SyncStatus.NotChecked
                         && contributable.Contains(p.Format)
                         && !db.PluginSyncStatuses.Any(s => s.PluginId == p.Id
                                                            && s.SyncGuid != Guid.Empty))
@@ -86,8 +86,8 @@ public class SqlitePluginSyncStatusRepository : IPluginSyncStatusRepository
         // Direct UPDATE — no need to materialise the rows just to flip
         // a flag on each.
         return await db.Plugins
-            .Where(p => p.SyncStatus == SyncStatus.UploadFailed)
+            .Where(p => p.SyncStatus == SyncStatus.FailedUpload)
             .ExecuteUpdateAsync(p => p.SetProperty(x => x.SyncStatus,
-                                                   SyncStatus.Unclassified));
+                                                   SyncStatus.NotChecked));
     }
 }

@@ -59,13 +59,13 @@ namespace IxleNor.Data
                     .ThenInclude(pp => pp.ParameterMappings)
                     .ThenInclude(pm => pm.Parameter);
             }
-            else if (includes.HasFlag(ProfileIncludes.ProfilePagesWithParameterMappings))
+            else if (includes.HasFlag(ProfileIncludes.ParameterMappings))
             {
                 query = query
                     .Include(p => p.ProfilePages)
                     .ThenInclude(pp => pp.ParameterMappings);
             }
-            else if (includes.HasFlag(ProfileIncludes.ProfilePages))
+            else if (includes.HasFlag(ProfileIncludes.Pages))
             {
                 query = query.Include(p => p.ProfilePages);
             }

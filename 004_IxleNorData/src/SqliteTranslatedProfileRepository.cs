@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using IxleNor.Core.Controllers;
+using IxleNor.Core.Profiles;
 
 namespace IxleNor.Data;
 

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using IxleNor.Core.Controls;
 using IxleNor.Core.Garrotia;
 
 namespace IxleNor.Data.Garrotia;
@@ -39,24 +40,18 @@ public class SqliteGarrotiaSource : IGarrotiaSource
             join page in ctx.ProfilePages on m.ProfilePageId equals page.Id
             where page.ProfileId == profile.Id
             orderby m.DeviceIndex
-            select new GarrotiaParameterMapping
-            {
-                ParameterName = par.Name,
-                PageIndex = page.PageIndex,
-                DeviceIndex = m.DeviceIndex,
-                ControlType = m.ControlType,
-                ControlBehaviorType = m.ControlBehaviorType,
-                Steps = m.Steps,
-                MinValue = m.MinValue,
-                MaxValue = m.MaxValue,
-            }).ToListAsync();
+            select new GarrotiaParameterMapping(
+                par.Id,
+                par.Name,
+                m.DeviceIndex,
+                page.PageIndex,
+                page.PageName,
+                (ControlType)m.ControlType,
+                (ControlBehaviorType)m.ControlBehaviorType,
+                m.Steps,
+                m.MinValue,
+                m.MaxValue)).ToListAsync();
 
-        return new GarrotiaPluginProfile
-        {
-            Id = profile.Id.ToString(),
-            Name = profile.Name,
-            IsDefault = profile.IsDefault,
-            ParameterMappings = paramMappings,
-        };
+        return new GarrotiaPluginProfile(pluginIdentifier, profile.Name, paramMappings);
     }
 }
