@@ -641,8 +641,8 @@ public class PluginScannerService : IDisposable
                     (process == null || process.HasExited))
                 {
                     StartScanner(AppEnvironment.GetScannerDirectory(), i, _scannerPorts[i]);
-                    _scanState.State = _scanState.State == ScannerState.Rescanning
-                        ? ScannerState.Rescanning
+                    _scanState.State = _scanState.State == ScannerState.Rescan
+                        ? ScannerState.Rescan
                         : ScannerState.Initializing;
                     jobsReadyToBeProcessed--;
                 }
@@ -677,7 +677,7 @@ public class PluginScannerService : IDisposable
         // so late results are dispatched before ScanCompleted.
         if (allScannersExited && queuesEmpty && stillScanning == 0)
         {
-            _scanState.State = ScannerState.Finished;
+            _scanState.State = ScannerState.Done;
 
             // ScanCompleted fires once per scan; the flag is cleared whenever new work is added or
             // a rescan starts.
@@ -1930,7 +1930,7 @@ public class PluginScannerService : IDisposable
         _scanCompletionHandled = false;
         _scanState.CurrentPlugin = Path.GetFileName(pluginPath);
         FireProgress();
-        _scanState.State = ScannerState.Rescanning;
+        _scanState.State = ScannerState.Rescan;
         TriggerScanCheck();
     }
 }

@@ -45,3 +45,20 @@ public class TempDatabase : TempDir
         }).ToList()
     };
 }
+
+/// <summary>VST3 bundles as the scanner stand-in reads them: moduleinfo.json and the maker's parameter list.</summary>
+public static class Bundles
+{
+    public static string Make(string folder, string name, string cid, int parameterCount, string version = "1.0.0")
+    {
+        string bundle = System.IO.Path.Combine(folder, $"{name}.vst3");
+        string resources = Directory.CreateDirectory(System.IO.Path.Combine(bundle, "Contents", "Resources")).FullName;
+        System.IO.File.WriteAllText(System.IO.Path.Combine(resources, "moduleinfo.json"), $$"""
+            {"Name": "{{name}}", "Version": "{{version}}", "Factory Info": {"Vendor": "Acme"},
+             "Classes": [{"CID": "{{cid}}", "Category": "Audio Module Class", "Name": "{{name}}", "Sub Categories": ["Fx", "Filter"]}]}
+            """);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(resources, "parameters.json"), System.Text.Json.JsonSerializer.Serialize(
+            Enumerable.Range(0, parameterCount).Select(i => new { Index = i, Name = $"{name} {i}", Steps = 0, Automatable = true })));
+        return bundle;
+    }
+}

@@ -73,11 +73,11 @@ public class ScannerDatabaseService(IDbContextFactory<ScannerDbContext> contextF
             ?? await FirstByName(waiting)
             ?? await waiting.OrderBy(p => p.Id).FirstOrDefaultAsync();
 
-        // Marking the job Running and saving in this context keeps it out of later picks; null
+        // Marking the job Scanning and saving in this context keeps it out of later picks; null
         // means nothing is waiting.
         if (nextPlugin != null)
         {
-            nextPlugin.Status = ScanStatus.Running;
+            nextPlugin.Status = ScanStatus.Scanning;
             nextPlugin.Timestamp = DateTime.UtcNow;
             await context.SaveChangesAsync();
         }

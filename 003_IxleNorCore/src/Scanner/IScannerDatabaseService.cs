@@ -14,7 +14,7 @@ public interface IScannerDatabaseService
     /// <summary>
     /// Takes the next job to scan from the queue.
     /// </summary>
-    Task<PluginScanJob> PopNextPluginToScan();
+    Task<PluginScanJob?> PopNextPluginToScan();
     /// <summary>
     /// Returns whether a new job was created; a job that already exists is left as it is.
     /// </summary>
