@@ -153,7 +153,7 @@ public class MappingService : IMappingService
 
         // For switch parameters, map 0/1 to the actual device value range
         // This sets CurrentValue directly, and the common path below will recalculate CurrentSteps
-        if (parameter.ControlType == ControlType.Switch)
+        if (parameter.ControlType == ControlType.Button)
         {
             // A switch sends 1 for on, and any other value means off. The value becomes the
             // mapping's max or min, not the raw 0 or 1.
@@ -219,7 +219,7 @@ public class MappingService : IMappingService
                 SetParameter(parameterInfo);
                 break;
 
-            case FeedbackType.UpdateParameterValue:
+            case FeedbackType.ParameterProcessValueUpdate:
                 if (feedbackMessage.Data == null) return;
 
                 ParameterInfo updateParameterInfo = (ParameterInfo)feedbackMessage.Data;
@@ -239,7 +239,7 @@ public class MappingService : IMappingService
 
                 break;
 
-            case FeedbackType.UpdateParameterDisplayValue:
+            case FeedbackType.ParameterDisplayValueUpdate:
                 if (feedbackMessage.Data == null) return;
                 ParameterInfo displayParameterInfo = (ParameterInfo)feedbackMessage.Data;
                 List<IParameterMapping> displayParameterMapping = SetParameterDisplayValue(displayParameterInfo);
@@ -255,7 +255,7 @@ public class MappingService : IMappingService
 
                 break;
 
-            case FeedbackType.DeviceInfo:
+            case FeedbackType.PluginInfo:
                 if (feedbackMessage.Data == null) return;
 
                 _currentDeviceInfo = (DeviceInfo)feedbackMessage.Data;
@@ -295,13 +295,13 @@ public class MappingService : IMappingService
                 await HandlePluginInfoDone();
                 break;
 
-            case FeedbackType.NoPlugin:
+            case FeedbackType.NoPluginSelected:
                 await _deviceCommunicationService.SendClearPageWithTextAsync("No plugin selected", _ledStates,
                     _infoSelectorStates, _dawService.DawType);
                 ProfileDataChanged?.Invoke(this, (null, null));
                 break;
 
-            case FeedbackType.DawDisconnect:
+            case FeedbackType.DawDisconnected:
                 // Local state is cleared before the service reset and the GUI event, so listeners
                 // see no stale plugin or profile.
                 ResetLocalState();
@@ -310,7 +310,7 @@ public class MappingService : IMappingService
                 await _deviceCommunicationService.SendTextPageAsync("No Daw connected", _ledStates);
                 break;
 
-            case FeedbackType.EditHistory:
+            case FeedbackType.UndoRedoState:
                 EditHistoryState newState = (EditHistoryState)feedbackMessage.Data!;
                 // EditHistoryState is compared by value, so the page is re-sent only when CanUndo
                 // or CanRedo actually changes.
@@ -889,7 +889,7 @@ public class MappingService : IMappingService
     private IParameterMapping CreateNewParameterWithDeviceValue(ParameterInfo parameterInfo)
     {
         // for Daw which are not Cubase, we use the id as index to get the bypass with -1
-        var parIndex = _dawService.DawType == DawType.Ableton ? parameterInfo.Id - 1 : parameterInfo.Id;
+        var parIndex = _dawService.DawType == DawType.AbletonLive ? parameterInfo.Id - 1 : parameterInfo.Id;
         Parameter parameter = new Parameter
         {
             Index = parIndex,
@@ -1064,8 +1064,8 @@ public class MappingService : IMappingService
         }
 
         _trackSelectorMode = value;
-        // Both selector modes show through InfoSelector Left for on and Right for off.
-        _infoSelectorStates.LeftState = _trackSelectorMode ? InfoSelector.Left : InfoSelector.Right;
+        // Both selector modes show through InfoSelector Top for on and Bottom for off.
+        _infoSelectorStates.LeftState = _trackSelectorMode ? InfoSelector.Top : InfoSelector.Bottom;
         if (_currentPlugin == null)
         {
             // This send is not awaited, so the method returns before the page is cleared, and a
@@ -1083,7 +1083,7 @@ public class MappingService : IMappingService
         }
 
         _presetSelectorMode = value;
-        _infoSelectorStates.RightState = _presetSelectorMode ? InfoSelector.Left : InfoSelector.Right;
+        _infoSelectorStates.RightState = _presetSelectorMode ? InfoSelector.Top : InfoSelector.Bottom;
         if (_currentPlugin == null)
         {
             _deviceCommunicationService.SendClearPageWithTextAsync("No plugin selected", _ledStates,
@@ -1093,7 +1093,7 @@ public class MappingService : IMappingService
 
     private async Task HandleTouchEvent(PkgEvents pkgEvents)
     {
-        if (pkgEvents.GetTouchInEvent() && pkgEvents.GetNavigation() == Navigation.NoAction)
+        if (pkgEvents.GetTouchInEvent() && pkgEvents.GetNavigation() == Navigation.None)
         {
             List<bool> softButtonStates = pkgEvents.GetSoftButtonStates();
             for (int i = 0; i < softButtonStates.Count; i++)
@@ -1259,7 +1259,7 @@ public class MappingService : IMappingService
     {
         // Only Ableton reports edit history, so there the undo and redo LEDs follow CanUndo and
         // CanRedo. Other hosts keep both LEDs always lit.
-        if (_dawService.DawType == DawType.Ableton)
+        if (_dawService.DawType == DawType.AbletonLive)
         {
             _ledStates.Undo =
                 (byte)(_editHistoryState.CanUndo ? _ledStrength : 0);
@@ -1277,7 +1277,7 @@ public class MappingService : IMappingService
         {
             // The bypass LED's meaning is flipped between hosts. On Ableton a true boolean value
             // shows dimmed, while on other hosts it shows lit.
-            if (_dawService.DawType == DawType.Ableton)
+            if (_dawService.DawType == DawType.AbletonLive)
             {
                 _ledStates.Bypass = (byte)(bypassMapping.DeviceValue.GetBooleanValue()
                     ? _ledDimmedStrength
@@ -1399,7 +1399,7 @@ public class MappingService : IMappingService
         return parameterMappings.Where(IsParameterMappingOnCurrentPage).ToList();
     }
 
-    private void SettingsChanged(object? sender, Settings settings)
+    private void SettingsChanged(object? sender, Core.Settings.Settings settings)
     {
         SetLedIntensity(settings.LedIntensity);
     }

@@ -18,4 +18,6 @@ public enum FeedbackType
     UndoRedoState,
     PresetInfo,
     Other,
+    Heartbeat,
+    ParameterEditToggled,
 }

@@ -22,7 +22,7 @@ public interface IDeviceCommunicationService
 	/// <summary>
 	/// Clears the page and shows only the text over the chosen background image.
 	/// </summary>
-	Task SendClearPageWithTextAsync(string text, LedStates ledStates, InfoSelectorStates infoSelectorStates, DawType dawType, uint backgroundImageId);
+	Task SendClearPageWithTextAsync(string text, LedStates ledStates, InfoSelectorStates infoSelectorStates, DawType dawType, uint backgroundImageId = 0);
 	Task SendTextPageAsync(string text, LedStates ledStates);
 	/// <summary>
 	/// The image id is an int here but a uint in SendClearPageWithTextAsync.

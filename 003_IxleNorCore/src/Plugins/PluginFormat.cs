@@ -11,5 +11,9 @@ public enum PluginFormat
     AbletonInternal = 3,
     LogicProInternal = 4,
     CubaseInternal = 5,
-    BitwigInternal = 6
+    BitwigInternal = 6,
+    Ardour = 7,
+    NativeDevice = 8,
+    ClapNative = 9,
+    Xfer = 10
 }

@@ -3,6 +3,7 @@ using System.Threading.Channels;
 using IxleNor.Core.Controllers;
 using IxleNor.Core.Daw;
 using IxleNor.Core.Parameters;
+using IxleNor.Core.Profiles;
 using IxleNor.MidiExplorer.Interop;
 
 namespace IxleNor.Runtime.Controllers;
@@ -123,7 +124,7 @@ public class ControllerSession : IDisposable
         await foreach (var (parameterIndex, value) in _events.Reader.ReadAllAsync(ct))
         {
             Console.WriteLine($"[→ {_daw.DawType}] param[{parameterIndex}] = {value:F3}");
-            await _daw.SendParameterChangeAsync(trackIndex: 0, slotIndex: 0, paramIndex: parameterIndex, value: value);
+            await _daw.SendParameterChangeAsync(trackIndex: 0, deviceIndex: 0, absoluteIndex: parameterIndex, normalizedValue: value);
         }
     }
 

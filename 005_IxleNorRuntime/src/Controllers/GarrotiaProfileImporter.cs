@@ -41,11 +41,11 @@ public class GarrotiaProfileImporter
         IReadOnlyList<Profile> existing = await profileRepository.GetProfilesForPlugin(plugin.Id);
         // Only the first GarrotiaImport profile is reused; a plugin never gets a second import
         // through this path.
-        Profile? alreadyImported = existing.FirstOrDefault(p => p.ProfileType == ProfileType.GarrotiaImport);
+        Profile? alreadyImported = existing.FirstOrDefault(p => p.ProfileType == ProfileType.Garrotia);
         if (alreadyImported is not null)
         {
             // Return the full profile (pages + mappings), not the bare ID reference
-            return await profileRepository.GetByIdAsync(alreadyImported.Id, ProfileIncludes.Full);
+            return await profileRepository.GetByIdAsync(alreadyImported.Id, ProfileIncludes.All);
         }
 
         // 3. Fetch from garrotia.ai — null means no profile is available
@@ -96,7 +96,7 @@ public class GarrotiaProfileImporter
         {
             PluginId = plugin.Id,
             Name = source.ProfileName,
-            ProfileType = ProfileType.GarrotiaImport,
+            ProfileType = ProfileType.Garrotia,
             IsDefault = false,
             ProfilePages = pages,
         };

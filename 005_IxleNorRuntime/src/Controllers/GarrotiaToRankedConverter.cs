@@ -66,8 +66,8 @@ public static class GarrotiaToRankedConverter
         Dictionary<int, string> paramById)
     {
         // If a slot holds several Endless mappings, only the first becomes the knob.
-        ParameterMapping? knob = slot.FirstOrDefault(m => m.ControlType == ControlType.Endless);
-        ParameterMapping? button = slot.FirstOrDefault(m => m.ControlType is ControlType.Trigger or ControlType.Encoder);
+        ParameterMapping? knob = slot.FirstOrDefault(m => m.ControlType == ControlType.Knob);
+        ParameterMapping? button = slot.FirstOrDefault(m => m.ControlType is ControlType.Button);
 
         if (knob is null)
         {

@@ -1,5 +1,6 @@
 using System.Linq;
 using IxleNor.Core.Controllers;
+using IxleNor.Core.Parameters;
 
 namespace IxleNor.Runtime.Controllers;
 

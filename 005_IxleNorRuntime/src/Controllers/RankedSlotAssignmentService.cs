@@ -2,6 +2,7 @@ using System.Linq;
 using IxleNor.Core.Cloud;
 using IxleNor.Core.Controllers;
 using IxleNor.Core.Parameters;
+using IxleNor.Core.Profiles;
 
 namespace IxleNor.Runtime.Controllers;
 

@@ -5,7 +5,7 @@ using IxleNor.Core.Daw;
 using IxleNor.Core.Data;
 using IxleNor.Core.Plugins;
 using IxleNor.MidiExplorer.Interop;
-using IxleNor.PluginScanner.PluginParameterScanning.Models;
+using IxleNor.Core.Profiles;
 using IxleNor.Core.Parameters;
 using IxleNor.Runtime.Cloud;
 using IxleNor.Runtime.Mapping;
@@ -102,7 +102,7 @@ public class SessionRunner(
         // only when the grid matches this device's rows×cols.
         var gridSuffix = $"({device.LayoutRows}×{device.LayoutColumns})";
         var aiProfile    = profiles.FirstOrDefault(p =>
-            p.ProfileType == Core.Profiles.ProfileType.ChatGpt && p.Name.EndsWith(gridSuffix));
+            p.ProfileType == Core.Profiles.ProfileType.Ai && p.Name.EndsWith(gridSuffix));
         var garrotiaProfile = profiles.FirstOrDefault(p =>
             p.ProfileType == Core.Profiles.ProfileType.Garrotia);
 

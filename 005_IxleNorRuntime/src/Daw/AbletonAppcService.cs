@@ -277,7 +277,7 @@ public readonly record struct AppcWriteResult(
     string? Message,
     int DroppedForSpace = 0)
 {
-    public bool Success => Status == ConfigurationFileStatus.Written;
+    public bool Success => Status == ConfigurationFileStatus.Created;
 
     /// <summary>
     /// True only when a file was actually written. Success is also true for AlreadyCurrent, which
@@ -286,10 +286,10 @@ public readonly record struct AppcWriteResult(
     public bool Wrote => Content is not null;
 
     public static AppcWriteResult Written(string path, string content, string? backupPath, int dropped) =>
-        new(ConfigurationFileStatus.Written, path, content, backupPath, null, dropped);
+        new(ConfigurationFileStatus.Created, path, content, backupPath, null, dropped);
 
     public static AppcWriteResult AlreadyCurrent(string path, int dropped) =>
-        new(ConfigurationFileStatus.Written, path, null, null, null, dropped);
+        new(ConfigurationFileStatus.Created, path, null, null, null, dropped);
 
     public static AppcWriteResult Failed(string path, string message) =>
         new(ConfigurationFileStatus.Failed, path, null, null, message);

@@ -68,12 +68,12 @@ public static class LogicControlSurfaceCacheFile {
             var own = LogicControlSurfaceCache.RemoveSurfaces(bytes, "Tallavik", models);
             // Leftover removal runs on the already-edited cache and covers both the requested
             // models and every model the installer ships.
-            var rescue = own.Outcome == LogicCacheEditOutcome.UnrecognizedCache
+            var rescue = own.Outcome == LogicCacheEditOutcome.Unrecognised
                 ? own
                 : LogicControlSurfaceCache.RemoveLeftovers(
                     own.Cache,
                     [..models, ..LogicProScriptInstaller.SurfaceModels]);
-            if (rescue.Outcome == LogicCacheEditOutcome.UnrecognizedCache) {
+            if (rescue.Outcome == LogicCacheEditOutcome.Unrecognised) {
                 log?.Invoke($"{LoggablePath.Of(CachePath)} is not laid out as expected — left untouched");
                 return LogicCacheResetOutcome.Failed;
             }

@@ -29,7 +29,7 @@ public class NullDeviceCommunicationService : IDeviceCommunicationService
 		InfoSelectorStates infoSelectorStates, DawType dawType, bool forceRefresh = false) => Task.CompletedTask;
 
 	public Task SendClearPageWithTextAsync(string text, LedStates ledStates,
-		InfoSelectorStates infoSelectorStates, DawType dawType, uint backgroundImageId) => Task.CompletedTask;
+		InfoSelectorStates infoSelectorStates, DawType dawType, uint backgroundImageId = 0) => Task.CompletedTask;
 
 	public Task SendTextPageAsync(string text, LedStates ledStates) => Task.CompletedTask;
 

@@ -5,5 +5,5 @@ namespace IxleNor.Runtime.Drive;
 /// </summary>
 public interface IGoogleDriveService
 {
-    Task<string> DownloadTextAsync(string fileName, string folderId, CancellationToken ct = default);
+    Task<string?> DownloadTextAsync(string fileName, string folderId, CancellationToken ct = default);
 }

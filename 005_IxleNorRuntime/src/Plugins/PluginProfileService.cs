@@ -265,7 +265,7 @@ public class PluginProfileService : IPluginProfileService
             // A profile read from the database means the result no longer counts as cached, even
             // if the plugin was.
             loadedFromCache = false;
-            profile = await _profileRepository.GetDefaultForPluginAsync(plugin.Id, ProfileIncludes.Full);
+            profile = await _profileRepository.GetDefaultForPluginAsync(plugin.Id, ProfileIncludes.All);
             if (profile == null)
             {
                 _loggerService.LogWarning($"Could not find profile for plugin: {plugin.Name}", _loggerPrefix);
@@ -361,7 +361,7 @@ public class PluginProfileService : IPluginProfileService
 
                     // Only Ableton gets a real unique id, the parameter index; other hosts store
                     // "N/A".
-                    parameter.UniqueId = _dawService.DawType == DawType.Ableton ? parameter.Index.ToString() : "N/A";
+                    parameter.UniqueId = _dawService.DawType == DawType.AbletonLive ? parameter.Index.ToString() : "N/A";
                 }
 
                 plugin.Parameters = profileParameters;
@@ -371,7 +371,7 @@ public class PluginProfileService : IPluginProfileService
             // Any saved profile becomes the plugin's default, replacing its name.
             profile.Name = "Default";
             profile.IsDefault = true;
-            profile.ProfileType = ProfileType.Default;
+            profile.ProfileType = ProfileType.User;
             await _profileRepository.UpsertAsync(profile);
         }
         catch (Exception ex)

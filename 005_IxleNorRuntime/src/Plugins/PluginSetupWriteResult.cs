@@ -13,21 +13,21 @@ namespace IxleNor.Runtime.Plugins
         string? BackupPath,
         string? Message)
     {
-        public bool Success => Status == ConfigurationFileStatus.Success;
+        public bool Success => Status == ConfigurationFileStatus.Created;
         public bool Wrote => Content is not null;
-        public bool NeedsConsent => Status == ConfigurationFileStatus.PermissionRequired;
+        public bool NeedsConsent => Status == ConfigurationFileStatus.AwaitingConsent;
 
         public static PluginSetupWriteResult Written(string path, string content, string backupPath) =>
-            new(ConfigurationFileStatus.Success, path, content, backupPath, null);
+            new(ConfigurationFileStatus.Created, path, content, backupPath, null);
 
         public static PluginSetupWriteResult AlreadyCurrent(string path) =>
-            new(ConfigurationFileStatus.Success, path, null, null, null);
+            new(ConfigurationFileStatus.Created, path, null, null, null);
 
         /// <summary>
         /// Reason goes into Message, and NeedsConsent is true only for this case.
         /// </summary>
         public static PluginSetupWriteResult ConsentRequired(string path, string reason) =>
-            new(ConfigurationFileStatus.PermissionRequired, path, null, null, reason);
+            new(ConfigurationFileStatus.AwaitingConsent, path, null, null, reason);
 
         public static PluginSetupWriteResult Failed(string path, string message) =>
             new(ConfigurationFileStatus.Failed, path, null, null, message);

@@ -1,6 +1,5 @@
 using Azure.Identity;
 using Azure.Security.KeyVault.Secrets;
-using IxleNor.Core.Secrets;
 
 namespace IxleNor.Runtime.Secrets;
 

@@ -1,5 +1,3 @@
-using IxleNor.Core.Secrets;
-
 namespace IxleNor.Runtime.Secrets;
 
 public class EnvironmentSecretsService : ISecretsService

@@ -5,5 +5,5 @@ namespace IxleNor.Runtime.Secrets;
 /// </summary>
 public interface ISecretsService
 {
-    Task<string> GetAsync(string name);
+    Task<string?> GetAsync(string name);
 }

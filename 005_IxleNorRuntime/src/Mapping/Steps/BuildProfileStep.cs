@@ -37,7 +37,7 @@ public class BuildProfileStep : IProfileMappingStep
 		{
 			PluginId = context.Plugin.Id,
 			Name = $"{context.Plugin.VendorPrefixedName} ({context.Rows}×{context.Cols})",
-			ProfileType = ProfileType.Normal,
+			ProfileType = ProfileType.Ai,
 			ProfilePages = [page],
 			CreatedAt = DateTime.UtcNow,
 			UpdatedAt = DateTime.UtcNow,

@@ -62,7 +62,7 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
         var states = ConfigurationPaths.Select(StateOf).ToList();
         // An empty list means no base path, reported as NotInstalled; otherwise the highest
         // Caution wins, so one KnownThirdParty file outweighs a current one beside it.
-        return states.Count == 0 ? PluginSetupState.NotInstalled : states.MaxBy(Caution);
+        return states.Count == 0 ? PluginSetupState.DoesNotExist : states.MaxBy(Caution);
     }
 
     public PluginSetupWriteResult Write(string appVersion, bool userConsented = false)
@@ -84,7 +84,7 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
 
             // Consent is only asked when a file may hold someone else's mappings; NotInstalled and
             // Outdated go ahead without it.
-            if (state is PluginSetupState.Unrecognised or PluginSetupState.KnownThirdParty &&
+            if (state is PluginSetupState.Unreadable or PluginSetupState.UserCustomised &&
                 !userConsented)
             {
                 return PluginSetupWriteResult.ConsentRequired(writtenPath, ConsentReason(state));
@@ -92,7 +92,7 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
 
             // Every file counts, not just the first one. Otherwise a file left on an older
             // stamp would never be brought up to date.
-            if (state == PluginSetupState.KnownOneOfOurs &&
+            if (state == PluginSetupState.WrittenByIxleNor &&
                 paths.All(p => IsCurrent(p, appVersion)))
             {
                 return PluginSetupWriteResult.AlreadyCurrent(writtenPath);
@@ -136,7 +136,7 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
     }
 
     private static string ConsentReason(PluginSetupState state) =>
-        state == PluginSetupState.Unrecognised
+        state == PluginSetupState.Unreadable
             ? "Omnisphere's Multi files could not be read, so Tallavik cannot tell whether they are yours."
             : "Omnisphere's Multi files carry MIDI mappings saved from Omnisphere itself, which may be for another control surface.";
 
@@ -146,10 +146,10 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
     /// </summary>
     private static int Caution(PluginSetupState state) => state switch
     {
-        PluginSetupState.KnownThirdParty => 4,
-        PluginSetupState.Unrecognised => 3,
-        PluginSetupState.NotInstalled => 2,
-        PluginSetupState.Outdated => 1,
+        PluginSetupState.UserCustomised => 4,
+        PluginSetupState.Unreadable => 3,
+        PluginSetupState.DoesNotExist => 2,
+        PluginSetupState.FactoryDefaults => 1,
         _ => 0,
     };
 
@@ -161,12 +161,12 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
             // consent.
             return File.Exists(path)
                 ? OmnisphereMulti.Classify(File.ReadAllText(path))
-                : PluginSetupState.NotInstalled;
+                : PluginSetupState.DoesNotExist;
         }
         catch (Exception e)
         {
             _log?.Invoke($"Could not read {path}: {e.Message}");
-            return PluginSetupState.Unrecognised;
+            return PluginSetupState.Unreadable;
         }
     }
 
@@ -197,7 +197,7 @@ public sealed class OmnisphereSetupProvider : IPluginSetupProvider
 
         // A file this app wrote itself needs no copy; backing it up on every write would only
         // pile up identical copies.
-        if (StateOf(path) == PluginSetupState.KnownOneOfOurs)
+        if (StateOf(path) == PluginSetupState.WrittenByIxleNor)
         {
             return null;
         }
