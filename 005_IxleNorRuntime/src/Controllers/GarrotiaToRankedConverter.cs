@@ -8,15 +8,15 @@ namespace IxleNor.Runtime.Controllers;
 
 /// <summary>
 /// Converts a Garrotia-imported IDX Profile back into a RankedProfile.
-/// Pairs knob (Endless) + button (Trigger/Encoder) mappings by shared DeviceIndex.
+/// Pairs knob (Knob) + button (Button) mappings by shared DeviceIndex.
 /// </summary>
 public static class GarrotiaToRankedConverter
 {
     /// <summary>
     /// Builds a RankedProfile from an imported IDX profile.
     /// Core rules:
-    ///   - Knob    = Endless mapping
-    ///   - Button  = Trigger or Encoder mapping with same DeviceIndex (optional)
+    ///   - Knob    = Knob mapping
+    ///   - Button  = Button mapping with same DeviceIndex (optional)
     ///   - Rank    = order of appearance by page then DeviceIndex, starting at 0
     /// </summary>
     public static RankedProfile Convert(string pluginIdentifier, Profile garrotiaProfile,
@@ -25,8 +25,8 @@ public static class GarrotiaToRankedConverter
         // ToDictionary throws on duplicate parameter Ids.
         var paramById = parameters.ToDictionary(p => p.Id, p => p.UniqueId);
 
-        // Each page is one hardware slot. Within a page, pair Endless (knob) with Trigger
-        // (button) that share the same DeviceIndex.
+        // Each page is one hardware slot. Within a page, pair Knob with Button
+        // that share the same DeviceIndex.
         List<RankedParameterPair> pairs = garrotiaProfile.ProfilePages
             .OrderBy(p => p.PageIndex)
             .SelectMany(p =>
@@ -60,12 +60,12 @@ public static class GarrotiaToRankedConverter
 
     /// <summary>
     /// Constructs a RankedParameterPair from one hardware slot (group of mappings sharing a DeviceIndex).
-    /// Returns null if no knob (Endless) mapping is found — slots with only buttons are skipped.
+    /// Returns null if no Knob mapping is found — slots with only buttons are skipped.
     /// </summary>
     private static RankedParameterPair? BuildPair(IGrouping<int, ParameterMapping> slot,
         Dictionary<int, string> paramById)
     {
-        // If a slot holds several Endless mappings, only the first becomes the knob.
+        // If a slot holds several Knob mappings, only the first becomes the knob.
         ParameterMapping? knob = slot.FirstOrDefault(m => m.ControlType == ControlType.Knob);
         ParameterMapping? button = slot.FirstOrDefault(m => m.ControlType is ControlType.Button);
 
