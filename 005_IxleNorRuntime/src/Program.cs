@@ -11,6 +11,9 @@ using IxleNor.PluginScanner;
 using IxleNor.PluginScanner.Database;
 using IxleNor.Runtime.Controllers;
 using IxleNor.Runtime.Daw;
+using IxleNor.Runtime.Drive;
+using IxleNor.Runtime.Mapping;
+using IxleNor.Runtime.Mapping.Steps;
 using IxleNor.Runtime.Secrets;
 using IxleNor.Runtime.Settings;
 using Microsoft.EntityFrameworkCore;
@@ -65,7 +68,8 @@ abstract class Program
                 new SqliteGarrotiaSource($"Data Source={settings.LoadPreferences().GarrotiaDatabasePath}"), plugins, profiles),
             daw,
             new RankedSlotAssignmentService(ranked),
-            ranked);
+            ranked,
+            mappingPipeline: await MappingPipelineAsync(configuration, secrets, profiles));
 
         using var session = await runner.RunAsync();
         if (session is null)
@@ -73,6 +77,37 @@ abstract class Program
 
         Console.WriteLine("Press Enter to stop.");
         Console.ReadLine();
+    }
+
+    /// <summary>
+    /// The AI mapping, when an OpenAI key is set; its prompts come from Drive when the Google
+    /// service account is set, else from the local prompts folder alone.
+    /// </summary>
+    private static async Task<ProfileMappingPipeline?> MappingPipelineAsync(
+        IConfiguration configuration, ISecretsService secrets, SqliteProfileRepository profiles)
+    {
+        string? openAiKey = await secrets.GetAsync(VaultSecretKeys.OpenAiApiKey);
+        if (string.IsNullOrEmpty(openAiKey))
+            return null;
+
+        string? privateKeyId = await secrets.GetAsync(VaultSecretKeys.GoogleServiceAccountPrivateKeyId);
+        string? privateKey = await secrets.GetAsync(VaultSecretKeys.GoogleServiceAccountPrivateKey);
+        IGoogleDriveService? drive = string.IsNullOrEmpty(privateKeyId) || string.IsNullOrEmpty(privateKey)
+            ? null
+            : GoogleDriveService.Create(privateKeyId, privateKey);
+        string? endpoint = configuration["OpenAiEndpoint"];
+
+        return new ProfileMappingPipeline(
+        [
+            new FilterParametersStep(),
+            new DownloadPromptFilesStep(drive,
+                await secrets.GetAsync(VaultSecretKeys.GoogleDriveMainFolderId) ?? "",
+                await secrets.GetAsync(VaultSecretKeys.GoogleDrivePluginFolderId) ?? ""),
+            new GenerateMappingStep(openAiKey, string.IsNullOrEmpty(endpoint) ? null : new Uri(endpoint)),
+            new ValidateMappingStep(),
+            new BuildProfileStep(),
+            new SaveProfileStep(profiles),
+        ]);
     }
 
     /// <summary>

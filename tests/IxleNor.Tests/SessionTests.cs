@@ -35,10 +35,13 @@ public class SessionTests
         return console;
     }
 
-    [Fact]
-    public async Task Knob_turns_on_the_controller_reach_the_daw_as_parameter_frames_of_the_chosen_profile()
+    /// <summary>
+    /// The program's database, made as the program makes it, with the stand-in controller
+    /// registered (1×2, CC 20 and 21) and a scanned plugin of three parameters; their ids by index.
+    /// </summary>
+    static async Task<int[]> RegisterControllerAndPlugin(params (string, string?)[] settings)
     {
-        TheProgram.Reset(("GarrotiaDatabasePath", null));
+        TheProgram.Reset([("GarrotiaDatabasePath", null), .. settings]);
         Directory.CreateDirectory(TheProgram.WorkingDirectory);
         using (var db = new IxleNorDbContext(TheProgram.Database)) db.InitializeDatabase();
         var factory = new IxleNorDbContextFactory(TheProgram.Database);
@@ -49,8 +52,22 @@ public class SessionTests
         });
         var plugins = new SqlitePluginRepository(factory);
         await plugins.UpsertAsync(TempDatabase.Plugin("Filter", 3));
-        var ids = (await plugins.GetParametersAsync(1)).OrderBy(p => p.Index).Select(p => p.Id).ToArray();
-        await new SqliteProfileRepository(factory).UpsertAsync(new Profile
+        return (await plugins.GetParametersAsync(1)).OrderBy(p => p.Index).Select(p => p.Id).ToArray();
+    }
+
+    /// <summary>Answers the device prompt with the stand-in controller, the plugin prompt with the first.</summary>
+    static void ChooseControllerAndPlugin(TestConsole console)
+    {
+        var listing = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect device")));
+        console.Answer(Regex.Match(listing.Single(l => l.Contains("Knob Box:Knob Box")), @"\[(\d+)\]").Groups[1].Value);
+        console.Answer("0");
+    }
+
+    [Fact]
+    public async Task Knob_turns_on_the_controller_reach_the_daw_as_parameter_frames_of_the_chosen_profile()
+    {
+        var ids = await RegisterControllerAndPlugin();
+        await new SqliteProfileRepository(new IxleNorDbContextFactory(TheProgram.Database)).UpsertAsync(new Profile
         {
             PluginId = 1, Name = "Stock", ProfileType = ProfileType.Garrotia,
             ProfilePages = [new() { ParameterMappings = [
@@ -62,10 +79,9 @@ public class SessionTests
 
         await StartProgram(console =>
         {
-            var listing = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect device")));
+            console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect device")));
             using var daw = new DawMonitor();
-            console.Answer(Regex.Match(listing.Single(l => l.Contains("Knob Box:Knob Box")), @"\[(\d+)\]").Groups[1].Value);
-            console.Answer("0");
+            ChooseControllerAndPlugin(console);
             console.Output.WaitFor(lines => lines.Contains("Press Enter to stop."));
 
             controller.Send("0 20 64");
@@ -73,6 +89,36 @@ public class SessionTests
 
             Assert.Equal([(0x25, "1"), (0x30, "0|0|2|0.503937"), (0x30, "0|0|0|1")], daw.WaitForFrames(3));
         });
+    }
+
+    [Fact]
+    public async Task The_ai_option_maps_the_parameters_the_model_chose_and_is_offered_cached_next_time()
+    {
+        using var model = new Child(Child.RepoFile("stubs/openai/server.py"), "0");
+        string port = model.Output.WaitFor(lines => lines.Count > 0)[0].Split(' ')[^1];
+        var ids = await RegisterControllerAndPlugin(("OpenAiApiKey", "test-key"), ("OpenAiEndpoint", $"http://127.0.0.1:{port}/v1"));
+        using var controller = new Child(Child.RepoFile("stubs/midi/build/controller"), "Knob Box");
+        controller.Output.WaitFor(lines => lines.Contains("ready"));
+
+        void ChooseAi(TestConsole console, string label)
+        {
+            ChooseControllerAndPlugin(console);
+            var options = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect profile type")));
+            console.Answer(Regex.Match(options.Single(l => l.EndsWith(label)), @"\[(\d+)\]").Groups[1].Value);
+            console.Output.WaitFor(lines => lines.Contains("Press Enter to stop."));
+        }
+
+        await StartProgram(console => ChooseAi(console, "AI-mapped (1×2)"));
+        var profile = (await new SqliteProfileRepository(new IxleNorDbContextFactory(TheProgram.Database))
+            .GetProfilesForPlugin(1)).Single(p => p.ProfileType == ProfileType.Ai);
+        profile = (await new SqliteProfileRepository(new IxleNorDbContextFactory(TheProgram.Database))
+            .GetByIdAsync(profile.Id, ProfileIncludes.ParameterMappings))!;
+        Assert.Equal("Acme Filter (1×2)", profile.Name);
+        var page = Assert.Single(profile.ProfilePages);
+        Assert.Equal("Main", page.PageName);
+        Assert.Equal([ids[0], ids[1]], page.ParameterMappings.OrderBy(m => m.DeviceIndex).Select(m => m.ParameterId));
+
+        await StartProgram(console => ChooseAi(console, "AI-mapped (1×2) [cached]"));
     }
 
     [Fact]

@@ -13,12 +13,12 @@ public class DownloadPromptFilesStep : IProfileMappingStep
 	private static readonly string PromptsDir = Path.Combine(AppEnvironment.GetWorkingDirectory(), "prompts");
 	private static readonly char[] InvalidFileNameChars = Path.GetInvalidFileNameChars();
 
-	private readonly IGoogleDriveService _driveService;
+	private readonly IGoogleDriveService? _driveService;
 	private readonly string _mainFolderId;
 	private readonly string _pluginFolderId;
 
 	public DownloadPromptFilesStep(
-		IGoogleDriveService driveService,
+		IGoogleDriveService? driveService,
 		string mainFolderId,
 		string pluginFolderId)
 	{
@@ -49,8 +49,10 @@ public class DownloadPromptFilesStep : IProfileMappingStep
 		if (File.Exists(localPath))
 			return await File.ReadAllTextAsync(localPath, ct);
 
-		// A null result (file not found) is returned without writing, so the next run tries Drive
-		// again.
+		// A null result (file not found, or no Drive configured) is returned without writing, so
+		// the next run tries Drive again.
+		if (_driveService is null)
+			return null;
 		var content = await _driveService.DownloadTextAsync(fileName, folderId, ct);
 		if (content is not null)
 		{

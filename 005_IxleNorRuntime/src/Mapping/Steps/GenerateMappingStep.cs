@@ -18,15 +18,18 @@ public class GenerateMappingStep : IProfileMappingStep
 {
 	private static readonly JsonSerializerOptions PrettyJson = new() { WriteIndented = true };
 	private readonly string _apiKey;
+	private readonly Uri? _endpoint;
 
-	public GenerateMappingStep(string apiKey)
+	/// <param name="endpoint">The OpenAI service to ask; null keeps the SDK's own.</param>
+	public GenerateMappingStep(string apiKey, Uri? endpoint = null)
 	{
 		_apiKey = apiKey;
+		_endpoint = endpoint;
 	}
 
 	public async Task ExecuteAsync(ProfileMappingContext context, CancellationToken ct)
 	{
-		var client = new ChatClient("gpt-4o-mini", _apiKey);
+		var client = new ChatClient("gpt-4o-mini", new ApiKeyCredential(_apiKey), new OpenAI.OpenAIClientOptions { Endpoint = _endpoint });
 
 		var paramList = string.Join("\n", context.MappableParameters
 			.Select(p => $"  {p.Index}: {p.Name}{ParameterHint(p)}"));
