@@ -9,6 +9,7 @@ using IxleNor.Data.Garrotia;
 using IxleNor.MidiExplorer.Interop;
 using IxleNor.PluginScanner;
 using IxleNor.PluginScanner.Database;
+using IxleNor.Runtime.Cloud;
 using IxleNor.Runtime.Controllers;
 using IxleNor.Runtime.Daw;
 using IxleNor.Runtime.Drive;
@@ -69,15 +70,26 @@ abstract class Program
             daw,
             new RankedSlotAssignmentService(ranked),
             ranked,
-            mappingPipeline: await MappingPipelineAsync(configuration, secrets, profiles));
+            CloudClient(configuration, ranked),
+            await MappingPipelineAsync(configuration, secrets, profiles));
 
-        using var session = await runner.RunAsync();
-        if (session is null)
-            return;
+        using (var session = await runner.RunAsync())
+        {
+            if (session is not null)
+            {
+                Console.WriteLine("Press Enter to stop.");
+                Console.ReadLine();
+            }
+        }
 
-        Console.WriteLine("Press Enter to stop.");
-        Console.ReadLine();
+        await runner.PendingUpload;
     }
+
+    /// <summary>The cloud's ranked profiles, when the CloudBaseUrl setting names the service.</summary>
+    private static IxleNorCloudClient? CloudClient(IConfiguration configuration, SqliteRankedProfileRepository ranked) =>
+        string.IsNullOrEmpty(configuration["CloudBaseUrl"])
+            ? null
+            : new IxleNorCloudClient(configuration["CloudBaseUrl"]!, ranked, new HttpClient());
 
     /// <summary>
     /// The AI mapping, when an OpenAI key is set; its prompts come from Drive when the Google

@@ -74,10 +74,15 @@ public static class TheProgram
     public static DbContextOptions<IxleNorDbContext> Database => new DbContextOptionsBuilder<IxleNorDbContext>()
         .UseSqlite($"Data Source={System.IO.Path.Combine(WorkingDirectory, "tallavik.db")}").Options;
 
+    private static readonly string[] Settings =
+        ["PluginFolders__0", "UseDefaultPluginFolders", "GarrotiaDatabasePath", "OpenAiApiKey", "OpenAiEndpoint", "CloudBaseUrl", "IXLENOR_DRIVE_ROOT"];
+
+    /// <summary>Empties the working directory; of the settings only those given are set.</summary>
     public static void Reset(params (string Name, string? Value)[] settings)
     {
         Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
         if (Directory.Exists(WorkingDirectory)) Directory.Delete(WorkingDirectory, recursive: true);
+        foreach (string name in Settings) Environment.SetEnvironmentVariable(name, null);
         foreach (var (name, value) in settings) Environment.SetEnvironmentVariable(name, value);
     }
 

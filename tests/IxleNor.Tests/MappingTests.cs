@@ -67,6 +67,5 @@ public class MappingTests
 
         Assert.Equal(("local rules", "drive names", null), (context.GlobalMappingRules, context.NamingConventions, context.PluginRules));
         Assert.Equal("drive names", File.ReadAllText(Path.Combine(prompts, "Parameter Naming Conventions.txt")));
-        TheProgram.Reset(("IXLENOR_DRIVE_ROOT", null));
     }
 }

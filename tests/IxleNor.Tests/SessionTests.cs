@@ -41,7 +41,7 @@ public class SessionTests
     /// </summary>
     static async Task<int[]> RegisterControllerAndPlugin(params (string, string?)[] settings)
     {
-        TheProgram.Reset([("GarrotiaDatabasePath", null), .. settings]);
+        TheProgram.Reset(settings);
         Directory.CreateDirectory(TheProgram.WorkingDirectory);
         using (var db = new IxleNorDbContext(TheProgram.Database)) db.InitializeDatabase();
         var factory = new IxleNorDbContextFactory(TheProgram.Database);
@@ -122,6 +122,25 @@ public class SessionTests
     }
 
     [Fact]
+    public async Task A_ranked_profile_in_the_cloud_is_offered_and_runs_the_session()
+    {
+        var (cloud, url) = CloudTests.Start("stubs/cloud/server.py");
+        using var _ = cloud;
+        await new IxleNor.Runtime.Cloud.IxleNorCloudClient(url, null!, new HttpClient()).UpsertAsync(CloudTests.Made(TempDatabase.Plugin("Filter", 0).Identifier));
+        await RegisterControllerAndPlugin(("CloudBaseUrl", url));
+        using var controller = new Child(Child.RepoFile("stubs/midi/build/controller"), "Knob Box");
+        controller.Output.WaitFor(lines => lines.Contains("ready"));
+
+        await StartProgram(console =>
+        {
+            ChooseControllerAndPlugin(console);
+            var options = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect profile type")));
+            console.Answer(Regex.Match(options.Single(l => l.Contains("Cloud (ranked)  [2 pairs]")), @"\[(\d+)\]").Groups[1].Value);
+            console.Output.WaitFor(lines => lines.Any(l => l.Contains("Cloud ranked  (2 params)")));
+        });
+    }
+
+    [Fact]
     public async Task The_daw_connection_sends_undo_and_redo_frames()
     {
         using var connection = new CubaseDawService();
@@ -136,7 +155,7 @@ public class SessionTests
     [Fact]
     public async Task A_bad_answer_ends_the_session_with_invalid_selection()
     {
-        TheProgram.Reset(("GarrotiaDatabasePath", null));
+        TheProgram.Reset();
 
         var console = await StartProgram(console =>
         {

@@ -25,6 +25,9 @@ public class SessionRunner(
     ICloudProfileService? cloudProfileService = null,
     ProfileMappingPipeline? mappingPipeline = null)
 {
+    /// <summary>The last cloud upload this runner started; done when there was none.</summary>
+    public Task PendingUpload { get; private set; } = Task.CompletedTask;
+
     public async Task<ControllerSession?> RunAsync()
     {
         // Every early return below frees this handle; a new exit added before the free on the next
@@ -105,6 +108,20 @@ public class SessionRunner(
             p.ProfileType == Core.Profiles.ProfileType.Ai && p.Name.EndsWith(gridSuffix));
         var garrotiaProfile = profiles.FirstOrDefault(p =>
             p.ProfileType == Core.Profiles.ProfileType.Garrotia);
+
+        // The cloud's ranked profile is mirrored into the local repository first; when it can't be
+        // had, the local mirror is used as it is.
+        if (cloudProfileService is not null)
+        {
+            try
+            {
+                await cloudProfileService.FetchAsync(selectedPlugin.Identifier);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                Console.WriteLine($"Cloud ranked profile unavailable, using the local copy: {ex.Message}");
+            }
+        }
 
         var rankedProfile = rankedRepo is null
             ? null
@@ -235,8 +252,8 @@ public class SessionRunner(
                         // fails.
                         await rankedRepo.UpsertAsync(convertedRanked);
                         // The cloud upload is not awaited, so the session starts without waiting
-                        // on the network; its failures are not observed here.
-                        _ = cloudProfileService.UpsertAsync(convertedRanked);
+                        // on the network; UpsertAsync reports its own failures.
+                        PendingUpload = cloudProfileService.UpsertAsync(convertedRanked);
                     }
                 }
             }
