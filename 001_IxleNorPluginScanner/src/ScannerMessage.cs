@@ -1,3 +1,4 @@
+using System.Buffers.Binary;
 using System.Text;
 
 namespace IxleNor.PluginScanner;
@@ -16,11 +17,7 @@ public class ScannerMessage
     {
         byte[] body = Encoding.UTF8.GetBytes($"{Identity}\u001F{Header}\u001F{Payload}");
         byte[] buffer = new byte[4 + body.Length];
-        BitConverter.TryWriteBytes(buffer.AsSpan(0, 4), body.Length);
-        if (!BitConverter.IsLittleEndian)
-        {
-            buffer.AsSpan(0, 4).Reverse();
-        }
+        BinaryPrimitives.WriteInt32LittleEndian(buffer, body.Length);
         body.CopyTo(buffer, 4);
         return buffer;
     }
