@@ -153,12 +153,17 @@ public sealed class DawMonitor : IDisposable
 {
     private readonly Child _dump = new("jack_midi_dump", "ixlenor-daw");
 
+    /// <summary>Connects as soon as both ports exist, within ten seconds.</summary>
     public DawMonitor()
     {
-        Thread.Sleep(500);
-        using var connect = System.Diagnostics.Process.Start("jack_connect", ["RtMidi Output Client:Tallavik", "ixlenor-daw:input"]);
-        connect.WaitForExit();
-        Assert.Equal(0, connect.ExitCode);
+        for (var attempt = 0; ; attempt++)
+        {
+            using var connect = System.Diagnostics.Process.Start("jack_connect", ["RtMidi Output Client:Tallavik", "ixlenor-daw:input"]);
+            connect.WaitForExit();
+            if (connect.ExitCode == 0) return;
+            if (attempt == 50) throw new TimeoutException("jack_connect to the DAW monitor failed");
+            Thread.Sleep(200);
+        }
     }
 
     public List<(byte Header, string Text)> WaitForFrames(int count) =>
