@@ -87,9 +87,9 @@ abstract class Program
 
     /// <summary>The cloud's ranked profiles, when the CloudBaseUrl setting names the service.</summary>
     private static IxleNorCloudClient? CloudClient(IConfiguration configuration, SqliteRankedProfileRepository ranked) =>
-        string.IsNullOrEmpty(configuration["CloudBaseUrl"])
-            ? null
-            : new IxleNorCloudClient(configuration["CloudBaseUrl"]!, ranked, new HttpClient());
+        configuration["CloudBaseUrl"] is { Length: > 0 } baseUrl
+            ? new IxleNorCloudClient(baseUrl, ranked, new HttpClient())
+            : null;
 
     /// <summary>
     /// The AI mapping, when an OpenAI key is set; its prompts come from Drive when the Google

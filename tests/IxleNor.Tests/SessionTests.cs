@@ -55,11 +55,17 @@ public class SessionTests
         return (await plugins.GetParametersAsync(1)).OrderBy(p => p.Index).Select(p => p.Id).ToArray();
     }
 
+    /// <summary>Once the prompt is shown, answers with the index of the one listed line that matches.</summary>
+    static void Choose(TestConsole console, string prompt, Func<string, bool> option)
+    {
+        var listing = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith(prompt)));
+        console.Answer(Regex.Match(listing.Single(option), @"\[(\d+)\]").Groups[1].Value);
+    }
+
     /// <summary>Answers the device prompt with the stand-in controller, the plugin prompt with the first.</summary>
     static void ChooseControllerAndPlugin(TestConsole console)
     {
-        var listing = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect device")));
-        console.Answer(Regex.Match(listing.Single(l => l.Contains("Knob Box:Knob Box")), @"\[(\d+)\]").Groups[1].Value);
+        Choose(console, "\nSelect device", l => l.Contains("Knob Box:Knob Box"));
         console.Answer("0");
     }
 
@@ -103,8 +109,7 @@ public class SessionTests
         void ChooseAi(TestConsole console, string label)
         {
             ChooseControllerAndPlugin(console);
-            var options = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect profile type")));
-            console.Answer(Regex.Match(options.Single(l => l.EndsWith(label)), @"\[(\d+)\]").Groups[1].Value);
+            Choose(console, "\nSelect profile type", l => l.EndsWith(label));
             console.Output.WaitFor(lines => lines.Contains("Press Enter to stop."));
         }
 
@@ -134,8 +139,7 @@ public class SessionTests
         await StartProgram(console =>
         {
             ChooseControllerAndPlugin(console);
-            var options = console.Output.WaitFor(lines => lines.Any(l => l.StartsWith("\nSelect profile type")));
-            console.Answer(Regex.Match(options.Single(l => l.Contains("Cloud (ranked)  [2 pairs]")), @"\[(\d+)\]").Groups[1].Value);
+            Choose(console, "\nSelect profile type", l => l.Contains("Cloud (ranked)  [2 pairs]"));
             console.Output.WaitFor(lines => lines.Any(l => l.Contains("Cloud ranked  (2 params)")));
         });
     }
