@@ -5,8 +5,10 @@ Serves POST <endpoint>/chat/completions on 127.0.0.1 (the port is the first argu
 free one; it prints "listening on PORT"). It answers the slot_assignment request GenerateMappingStep
 makes with the strict JSON it asks for: "reasoning" and "slots", exactly as many as the schema's
 minItems. The slots are worked out from the request itself: the parameter indexes the prompt lists,
-in order, then -1 for each slot beyond them.
+in order, repeated from the first until every slot holds one, as the prompt asks when there are
+fewer parameters than knobs (two parameters on a 2x2 grid: [0, 1, 0, 1]).
 """
+import itertools
 import json
 import re
 import sys
@@ -33,7 +35,7 @@ def slots_for(request):
         if not match:
             break
         indexes.append(int(match.group(1)))
-    return (indexes + [-1] * count)[:count]
+    return list(itertools.islice(itertools.cycle(indexes), count))
 
 
 class Handler(BaseHTTPRequestHandler):

@@ -37,9 +37,9 @@ public class SessionTests
 
     /// <summary>
     /// The program's database, made as the program makes it, with the stand-in controller
-    /// registered (1×2, CC 20 and 21) and a scanned plugin of three parameters; their ids by index.
+    /// registered (1×2, CC 20 and 21) and a scanned plugin of that many parameters; their ids by index.
     /// </summary>
-    static async Task<int[]> RegisterControllerAndPlugin(params (string, string?)[] settings)
+    static async Task<int[]> RegisterControllerAndPlugin(int parameterCount, params (string, string?)[] settings)
     {
         TheProgram.Reset(settings);
         Directory.CreateDirectory(TheProgram.WorkingDirectory);
@@ -51,7 +51,7 @@ public class SessionTests
             Slots = [new() { Channel = 1, Number = 20, Row = 0, Column = 0 }, new() { Channel = 1, Number = 21, Row = 0, Column = 1 }]
         });
         var plugins = new SqlitePluginRepository(factory);
-        await plugins.UpsertAsync(TempDatabase.Plugin("Filter", 3));
+        await plugins.UpsertAsync(TempDatabase.Plugin("Filter", parameterCount));
         return (await plugins.GetParametersAsync(1)).OrderBy(p => p.Index).Select(p => p.Id).ToArray();
     }
 
@@ -72,7 +72,7 @@ public class SessionTests
     [Fact]
     public async Task Knob_turns_on_the_controller_reach_the_daw_as_parameter_frames_of_the_chosen_profile()
     {
-        var ids = await RegisterControllerAndPlugin();
+        var ids = await RegisterControllerAndPlugin(3);
         await new SqliteProfileRepository(new IxleNorDbContextFactory(TheProgram.Database)).UpsertAsync(new Profile
         {
             PluginId = 1, Name = "Stock", ProfileType = ProfileType.Garrotia,
@@ -98,11 +98,11 @@ public class SessionTests
     }
 
     [Fact]
-    public async Task The_ai_option_maps_the_parameters_the_model_chose_and_is_offered_cached_next_time()
+    public async Task The_ai_option_maps_the_parameters_the_model_chose_repeated_on_spare_knobs_and_is_offered_cached_next_time()
     {
         using var model = new Child(Child.RepoFile("stubs/openai/server.py"), "0");
         string port = model.Output.WaitFor(lines => lines.Count > 0)[0].Split(' ')[^1];
-        var ids = await RegisterControllerAndPlugin(("OpenAiApiKey", "test-key"), ("OpenAiEndpoint", $"http://127.0.0.1:{port}/v1"));
+        var ids = await RegisterControllerAndPlugin(1, ("OpenAiApiKey", "test-key"), ("OpenAiEndpoint", $"http://127.0.0.1:{port}/v1"));
         using var controller = new Child(Child.RepoFile("stubs/midi/build/controller"), "Knob Box");
         controller.Output.WaitFor(lines => lines.Contains("ready"));
 
@@ -121,7 +121,7 @@ public class SessionTests
         Assert.Equal("Acme Filter (1×2)", profile.Name);
         var page = Assert.Single(profile.ProfilePages);
         Assert.Equal("Main", page.PageName);
-        Assert.Equal([ids[0], ids[1]], page.ParameterMappings.OrderBy(m => m.DeviceIndex).Select(m => m.ParameterId));
+        Assert.Equal([ids[0], ids[0]], page.ParameterMappings.OrderBy(m => m.DeviceIndex).Select(m => m.ParameterId));
 
         await StartProgram(console => ChooseAi(console, "AI-mapped (1×2) [cached]"));
     }
@@ -132,7 +132,7 @@ public class SessionTests
         var (cloud, url) = CloudTests.Start("stubs/cloud/server.py");
         using var _ = cloud;
         await new IxleNor.Runtime.Cloud.IxleNorCloudClient(url, null!, new HttpClient()).UpsertAsync(CloudTests.Made(TempDatabase.Plugin("Filter", 0).Identifier));
-        await RegisterControllerAndPlugin(("CloudBaseUrl", url));
+        await RegisterControllerAndPlugin(3, ("CloudBaseUrl", url));
         using var controller = new Child(Child.RepoFile("stubs/midi/build/controller"), "Knob Box");
         controller.Output.WaitFor(lines => lines.Contains("ready"));
 
