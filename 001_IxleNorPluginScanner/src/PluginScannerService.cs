@@ -31,13 +31,13 @@ public class PluginScannerService : IDisposable
 
     private void CountScanned()
     {
-        _scanState.ScannedCount++;
+        lock (_scanState) _scanState.ScannedCount++;
         FireProgress();
     }
 
     private void CountFailed()
     {
-        _scanState.FailedCount++;
+        lock (_scanState) _scanState.FailedCount++;
         FireProgress();
     }
 
@@ -368,11 +368,14 @@ public class PluginScannerService : IDisposable
             return;
         }
 
+        // The plugin was already counted as scanned or failed; taking it off that count keeps
+        // ScannedCount + FailedCount no larger than TotalPlugins after it is queued again.
+        if (pluginJobInDb.Status == ScanStatus.Failed)
+            _scanState.FailedCount--;
+        else
+            _scanState.ScannedCount--;
         pluginJobInDb.Status = ScanStatus.Found;
         pluginJobInDb.PluginSystemVersion = pluginFile.Version;
-        // The plugin was already counted as scanned; taking it off keeps ScannedCount +
-        // FailedCount no larger than TotalPlugins after it is queued again.
-        _scanState.ScannedCount--;
         _scanCompletionHandled = false;
 
         await _scannerDatabaseService.UpdatePluginScanDataStatusAndError(pluginJobInDb);
@@ -1048,6 +1051,7 @@ public class PluginScannerService : IDisposable
         {
             _logger.LogError($"Plugin process {scannerIndex} threw exception: {e.Message}", LoggerPrefix);
             _scannerSessions[scannerIndex] = Guid.Empty;
+            _scannerProcesses[scannerIndex] = null;
         }
     }
 
@@ -1136,9 +1140,8 @@ public class PluginScannerService : IDisposable
 
                     try
                     {
-                        // A single read may return fewer than four bytes; the length is then taken
-                        // from a partly filled buffer.
-                        bytesRead = await stream.ReadAsync(lengthBuffer, cancellationTokenSource.Token);
+                        // Reads until all four bytes are in, however the prefix was split on the way.
+                        bytesRead = await stream.ReadAtLeastAsync(lengthBuffer, lengthBuffer.Length, false, cancellationTokenSource.Token);
                     }
                     catch (IOException ex) when (IsSocketDisconnected(ex))
                     {
@@ -1146,7 +1149,7 @@ public class PluginScannerService : IDisposable
                         break;
                     }
 
-                    if (bytesRead == 0)
+                    if (bytesRead < lengthBuffer.Length)
                     {
                         _logger.Log("Scanner client closed connection", LoggerPrefix);
                         break;
@@ -1496,13 +1499,13 @@ public class PluginScannerService : IDisposable
                 return;
             }
 
-            // The error text is expected as "message: path"; without the separator parts[1] throws
-            // and only the log entry remains.
+            // The error text is expected as "message: path"; without the separator the whole text
+            // stands for both.
             string[] parts = pluginData.Split(": ");
             var plugin = new PluginScanData
             {
                 PluginPath = currentScanJob.PluginPath,
-                Name = Path.GetFileNameWithoutExtension(parts[1]),
+                Name = Path.GetFileNameWithoutExtension(parts[^1]),
                 ErrorMessage = parts[0],
             };
 
@@ -1747,11 +1750,12 @@ public class PluginScannerService : IDisposable
                         UseShellExecute = false,
                         CreateNoWindow = true
                     };
-                    var process = new Process { StartInfo = auListerStartInfo };
+                    using var process = new Process { StartInfo = auListerStartInfo };
 
                     process.Start();
-                    // Only stdout is read to the end; lines starting with the Audio Unit prefix
-                    // are "path|version".
+                    // stderr is drained alongside, so the helper never blocks on a full pipe; lines
+                    // of stdout starting with the Audio Unit prefix are "path|version".
+                    _ = process.StandardError.ReadToEndAsync();
                     var output = await process.StandardOutput.ReadToEndAsync();
 
                     var lines = output.Split('\n');

@@ -45,4 +45,36 @@ public class ScannerTests
         Assert.Empty(scanned);
         Assert.Empty(failed);
     }
+
+    [Fact]
+    public async Task Scanning_goes_on_once_the_scanner_can_start_and_reads_a_length_prefix_sent_in_pieces()
+    {
+        using var temp = new TempDir();
+        var options = new DbContextOptionsBuilder<ScannerDbContext>().UseSqlite($"Data Source={temp.File("scanner.db")}").Options;
+        using (var db = new ScannerDbContext(options)) db.Database.EnsureCreated();
+        string plugins = Directory.CreateDirectory(temp.File("plugins")).FullName;
+        Bundles.Make(plugins, "Filter", "AAAA", 2);
+        string scanner = Path.Combine(Environment.CurrentDirectory, "PluginScanner.exe"), real = temp.File("scanner.py");
+        File.Move(scanner, real);
+        try
+        {
+            var scan = Scan(new ScannerDatabaseService(new PooledDbContextFactory<ScannerDbContext>(options)), plugins);
+            await Task.Delay(1000);
+            // The scanner as it is, but each message's first byte goes out on its own.
+            File.Copy(real, scanner);
+            File.WriteAllText(scanner, $"""
+                #!/usr/bin/env python3
+                import runpy, socket, time
+                sendall = socket.socket.sendall
+                socket.socket.sendall = lambda self, data: (sendall(self, data[:1]), time.sleep(0.05), sendall(self, data[1:]))
+                runpy.run_path("{real}", run_name="__main__")
+                """);
+            var (scanned, _) = await scan;
+            Assert.Equal(2, Assert.Single(scanned).Parameters!.Count);
+        }
+        finally
+        {
+            File.Move(real, scanner, overwrite: true);
+        }
+    }
 }
