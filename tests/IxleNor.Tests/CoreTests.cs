@@ -67,4 +67,32 @@ public class CoreTests
         Assert.Equal("Cutoff", GarrotiaText.Sanitize("Cu\u00e9toff\n", 13));
         Assert.Equal("Rso", GarrotiaText.Sanitize("R\u00e9sonance", 3));
     }
+
+    [Fact]
+    public void Device_readbacks_keep_their_rules_for_a_steady_lamp_a_left_swipe_and_a_discrete_knob()
+    {
+        var lamp = new Core.Daw.LogicPro.LogicMuteLamp();
+        Assert.Null(lamp.Report(1, lit: true, mayBlink: true, nowMs: 0));
+        Assert.Null(lamp.Report(1, lit: true, mayBlink: true, nowMs: 600));
+        Assert.Equal([1], lamp.Settled(1000));
+
+        byte[] events = new byte[GarrotiaFrame.PayloadSize];
+        events[7] = 0x10; // status bit 28
+        Assert.Equal(Navigation.Left, PkgEvents.FromBytes(events).GetNavigation());
+
+        var discrete = new Core.Devices.GarrotiaKnobConfig(5, Core.Controls.ControlBehaviorType.Discrete);
+        Assert.Equal(discrete, discrete.WithFineTuning(Core.Devices.FineTuningGranularity.Fine));
+    }
+
+    [Fact]
+    public void A_copied_profile_takes_its_own_pages_and_a_processing_upload_stays_in_flight()
+    {
+        var original = new Core.Profiles.Profile { ProfilePages = [new() { Id = 7, PageName = "Page 1", ParameterMappings = [new() { Id = 9, DeviceIndex = 3 }] }] };
+        var copy = new Core.Profiles.Profile(original);
+        copy.ResetIds();
+        Assert.Equal((7, 9), (original.ProfilePages.Single().Id, original.ProfilePages.Single().ParameterMappings.Single().Id));
+        Assert.Equal(("Page 1", 3), (copy.ProfilePages.Single().PageName, copy.ProfilePages.Single().ParameterMappings.Single().DeviceIndex));
+
+        Assert.True(Core.Sync.CloudSyncProgress.IsInFlight(Core.Sync.CloudSyncState.Processing));
+    }
 }

@@ -45,8 +45,9 @@ public readonly record struct GarrotiaKnobConfig(ushort Steps, ControlBehaviorTy
     /// </remarks>
     public GarrotiaKnobConfig WithFineTuning(FineTuningGranularity granularity)
     {
-        // Only stepped behaviors are refined; the others keep their configuration unchanged.
-        if (Behavior is not (ControlBehaviorType.Continuous or ControlBehaviorType.Discrete))
+        // Only the continuous behavior is refined; the others, discrete included, keep their
+        // configuration unchanged.
+        if (Behavior is not ControlBehaviorType.Continuous)
             return this;
 
         var divisions = granularity switch

@@ -48,16 +48,14 @@ public sealed class LiveParameterSet
     public ParamRef Set(LiveParam param)
     {
         ParamRef reference;
-        // Check then mint is not atomic. Two threads setting the same new id can both mint, and
-        // the last write wins, leaving an orphan ref in _byRef.
-        if (!_refById.TryGetValue(param.Id, out reference))
+        // Check then mint run under the lock, so two threads setting the same new id mint once.
+        using (_assigning.EnterScope())
         {
-            using (_assigning.EnterScope())
+            if (!_refById.TryGetValue(param.Id, out reference))
             {
                 reference = _assigner.Next(param.Name);
+                _refById[param.Id] = reference;
             }
-
-            _refById[param.Id] = reference;
         }
 
         // A refresh with the same id replaces the instance in both indexes, so ById and ByRef keep
@@ -99,13 +97,13 @@ public sealed class LiveParameterSet
 
     public void Clear()
     {
-        _byId.Clear();
-        _byRef.Clear();
-        _refById.Clear();
-        // The dictionaries are cleared outside the lock, so a concurrent Set may mint from the old
-        // assigner state before it resets.
+        // The ref indexes and the assigner are cleared under the lock, so a concurrent Set mints
+        // either before the reset or after it.
         using (_assigning.EnterScope())
         {
+            _byId.Clear();
+            _byRef.Clear();
+            _refById.Clear();
             _assigner.Clear();
         }
     }

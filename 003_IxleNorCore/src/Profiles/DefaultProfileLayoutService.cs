@@ -108,9 +108,9 @@ public static class DefaultProfileLayoutService
         // Only the first Bypass mapping is kept; any further ones are dropped.
         var bypass = parameterMappings.FirstOrDefault(p => p.ControlType == Controls.ControlType.Bypass);
 
-        // No minimum here, so an empty input yields zero pages and takes the placeholder branch
-        // below.
-        int pageCount = (Math.Max(knobs.Count, buttons.Count) + 12 - 1) / 12;
+        // A bypass alone still gets the first page; an empty input yields zero pages and takes
+        // the placeholder branch below.
+        int pageCount = Math.Max((Math.Max(knobs.Count, buttons.Count) + 12 - 1) / 12, bypass != null ? 1 : 0);
         var pages = new List<ProfilePage>();
 
         if (pageCount == 0)

@@ -118,8 +118,8 @@ public class Profile
 
     /// <summary>
     /// Id and PluginId stay zero and Plugin null, so the copy is inserted as a new row under
-    /// whatever plugin it is attached to. ProfilePages is assigned by reference, so both profiles
-    /// share one page collection until ResetIds repoints it. CloudProfileId, CloudProfilePublicId,
+    /// whatever plugin it is attached to. Pages and their mappings are copied, so ResetIds on the
+    /// copy leaves the original's pages as they are. CloudProfileId, CloudProfilePublicId,
     /// ProfileType and CustomInstructionUsed are not carried over and keep their defaults.
     /// </summary>
     public Profile(Profile profile)
@@ -130,7 +130,17 @@ public class Profile
         Name = profile.Name;
         PrimaryColorOverride = profile.PrimaryColorOverride;
         SecondaryColorOverride = profile.SecondaryColorOverride;
-        ProfilePages = profile.ProfilePages;
+        ProfilePages = profile.ProfilePages?.Select(page => new ProfilePage
+        {
+            PageIndex = page.PageIndex,
+            PageName = page.PageName,
+            ParameterMappings = page.ParameterMappings?.Select(mapping =>
+            {
+                var copy = new Parameters.ParameterMapping();
+                copy.CopyFrom(mapping);
+                return copy;
+            }).ToList()!,
+        }).ToList()!;
         IsUserProfile = profile.IsUserProfile;
         IsValidated = profile.IsValidated;
         CreatedAt = profile.CreatedAt;

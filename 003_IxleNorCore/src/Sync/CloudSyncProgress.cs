@@ -13,10 +13,8 @@ public static class CloudSyncProgress
     public static bool IsInFlight(CloudSyncState state) => state switch
     {
         CloudSyncState.Queued
-            or CloudSyncState.QueuedLocal
-            or CloudSyncState.ForkQueued
-            or CloudSyncState.ForkProcessing
-            or CloudSyncState.ReverseEngineering => true,
+            or CloudSyncState.Pending
+            or CloudSyncState.Processing => true,
         _ => false,
     };
 }

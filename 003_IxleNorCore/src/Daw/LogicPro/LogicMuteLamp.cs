@@ -7,7 +7,7 @@ public sealed class LogicMuteLamp
 {
     public const int SettleMs = 1000;
     /// <summary>
-    /// Holds, per key, the time of the latest lit readback seen while blinking was possible.
+    /// Holds, per key, the time of the first lit readback seen while blinking was possible.
     /// </summary>
     private readonly Dictionary<int, long> _litSince = new();
 
@@ -17,9 +17,9 @@ public sealed class LogicMuteLamp
     {
         if (lit && mayBlink)
         {
-            // Every lit blinking readback restarts this key's window, so a lamp is only reported
-            // once SettleMs has passed since its latest lit readback.
-            _litSince[key] = nowMs;
+            // The first lit blinking readback opens this key's window and later ones keep it, so a
+            // lamp is reported once it has stayed lit for SettleMs.
+            _litSince.TryAdd(key, nowMs);
             return null;
         }
         // Any other readback, unlit or not blinkable, cancels the pending wait and is reported

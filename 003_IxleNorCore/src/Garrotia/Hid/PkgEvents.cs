@@ -104,8 +104,15 @@ public sealed class PkgEvents
         return states;
     }
 
-    /// <summary>Which page navigation the event was, read from bits 28 through 30 of <see cref="Status"/>.</summary>
-    public Navigation GetNavigation() => (Navigation)((Status >> 28) & 0x7);
+    /// <summary>Which page navigation the event was, read from the swipe bits 28 through 30 of
+    /// <see cref="Status"/>, one bit each for left, down and right; no bit or several read as None.</summary>
+    public Navigation GetNavigation() => ((Status >> 28) & 0x7) switch
+    {
+        1 => Navigation.Left,
+        2 => Navigation.Down,
+        4 => Navigation.Right,
+        _ => Navigation.None,
+    };
 
     /// <summary>Maps a switch index onto its bit in <see cref="Status"/>.</summary>
     private static int SwitchBit(int sw) => sw switch

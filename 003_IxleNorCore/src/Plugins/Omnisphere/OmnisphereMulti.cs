@@ -157,15 +157,16 @@ public static class OmnisphereMulti
     }
 
     /// <summary>
-    /// The prolog with its leading marker comments removed, so a re-stamp
-    /// replaces one rather than accumulating them. Removal stops at the first
-    /// comment that is not a marker, or at an unterminated one.
+    /// The prolog with its marker comments removed, so a re-stamp
+    /// replaces one rather than accumulating them. Other comments stay;
+    /// removal stops at an unterminated comment.
     /// </summary>
     private static string WithoutMarkers(string prolog)
     {
-        // The search restarts from the start each time, so only markers at the front of the prolog
-        // are removed. A non-marker comment before them stops the loop.
-        while (prolog.IndexOf("<!--", StringComparison.Ordinal) is var start and >= 0)
+        // The search goes on past each comment that is not a marker, so a marker stamped after
+        // other comments, just before the root element, is removed too.
+        var from = 0;
+        while (prolog.IndexOf("<!--", from, StringComparison.Ordinal) is var start and >= 0)
         {
             var end = prolog.IndexOf("-->", start, StringComparison.Ordinal);
             if (end < 0)
@@ -173,8 +174,12 @@ public static class OmnisphereMulti
 
             var body = prolog[(start + "<!--".Length)..end];
 
+            from = start;
             if (!IsMarker(body))
-                return prolog;
+            {
+                from = end + "-->".Length;
+                continue;
+            }
 
             prolog = prolog[..start] + prolog[(end + "-->".Length)..];
         }
