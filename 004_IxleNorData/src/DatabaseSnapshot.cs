@@ -8,12 +8,12 @@ using Microsoft.Data.Sqlite;
 public static class DatabaseSnapshot
 {
     /// <summary>
-    /// The backup is taken first and only the destination is ever trimmed, so the live database
-    /// keeps its tokens, parameters and file contents.
+    /// The copy is taken without opening the live file for writing, and only the destination is
+    /// ever trimmed, so the live database keeps its tokens, parameters and file contents.
     /// </summary>
     public static void CreateForSupport(string sourcePath, string destinationPath)
     {
-        Copy(sourcePath, destinationPath);
+        CopyWithoutWriting(sourcePath, destinationPath);
         TrimForSupport(destinationPath);
     }
 

@@ -36,6 +36,12 @@ public class SqliteControllerLayoutRepository : IControllerLayoutRepository
             layout.UpdatedAt = DateTime.UtcNow;
             this.db.ControllerLayouts.Add(layout);
         }
+        else if (existing == layout)
+        {
+            // The layout passed in is the one this context tracks, so its slots are saved as
+            // they stand rather than replaced by themselves.
+            existing.UpdatedAt = DateTime.UtcNow;
+        }
         else
         {
             existing.UpdatedAt = DateTime.UtcNow;

@@ -31,7 +31,10 @@ public class RuntimeTests
         await new SqliteProfileRepository(temp.Factory).UpsertAsync(profile);
 
         await using var db = new IxleNorDbContext(temp.Options);
-        var layout = await new ControllerLayoutService(new SqliteControllerLayoutRepository(db)).GetOrCreateAsync(1, 2);
+        var layouts = new SqliteControllerLayoutRepository(db);
+        var layout = await new ControllerLayoutService(layouts).GetOrCreateAsync(1, 2);
+        await layouts.SaveAsync(layout);
+        Assert.Equal(2, (await layouts.GetByGridAsync(1, 2))!.Slots.Count);
         var service = new ProfileTranslationService(new SqliteTranslatedProfileRepository(db), new LinearProfileTranslationStrategy());
         var translated = await service.GetOrCreateAsync(profile, layout);
 
