@@ -32,7 +32,7 @@ public static class RtMidiNative
         ref int bufLen);
     [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)] public static extern RtMidiApi rtmidi_in_get_current_api(IntPtr device);
     [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)] public static extern RtMidiApi rtmidi_out_get_current_api(IntPtr device);
-    [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)] public static extern int        rtmidi_get_compiled_api(nint[] apis, uint apisSize);
+    [DllImport(DllName, CallingConvention = CallingConvention.Cdecl)] public static extern int        rtmidi_get_compiled_api(RtMidiApi[]? apis, uint apisSize);
 
     // ─── Input callback ──────────────────────────────────────────────
     // void (*RtMidiCallback)(double timeStamp, const unsigned char *message,

@@ -93,7 +93,10 @@ namespace IxleNor.Data
             // A profile whose Id matches no row is added as new, with its pages and mappings.
             if (existing == null)
             {
-                db.Profiles.Add(profile);
+                // The profile, its pages and mappings are new rows; a stored plugin or parameter
+                // they point at is referenced, not inserted again.
+                db.ChangeTracker.TrackGraph(profile, node => node.Entry.State =
+                    node.Entry.Entity is Plugin or Parameter && node.Entry.IsKeySet ? EntityState.Unchanged : EntityState.Added);
             }
             else
             {

@@ -170,9 +170,8 @@ public class MappingService : IMappingService
         {
             foreach (var p in allParametersToUpdate!)
             {
-                // didUpdate keeps only the result of the last mapping in the list, so an earlier
-                // mapping that changed does not by itself trigger the send.
-                didUpdate = p.UpdateSteppedValue(value);
+                // Any mapping in the list that changed triggers the send.
+                didUpdate |= p.UpdateSteppedValue(value);
                 p.UpdateDeviceValue();
             }
         }
@@ -595,9 +594,9 @@ public class MappingService : IMappingService
             return new List<IParameterMapping>();
         }
 
-        bool shouldIgnoreProcessValue = false;
         foreach (IParameterMapping parameterMapping in parameterMappings)
         {
+            bool shouldIgnoreProcessValue = false;
             if (parameterMapping.ControlType == ControlType.Button)
             {
                 // if this is a button, we want to FlipBooleanValue feedback
@@ -691,7 +690,7 @@ public class MappingService : IMappingService
     /// HasParameterMappings.
     /// </summary>
     private List<IParameterMapping> AllMappings() =>
-        _currentProfile!.ProfilePages.SelectMany(p => p.ParameterMappings).Cast<IParameterMapping>().ToList();
+        _currentProfile?.ProfilePages.SelectMany(p => p.ParameterMappings).Cast<IParameterMapping>().ToList() ?? [];
 
     private List<IParameterMapping> GetCubaseMappings(ParameterInfoSimple parameterInfo)
     {
@@ -895,7 +894,12 @@ public class MappingService : IMappingService
             Index = parIndex,
             Name = parameterInfo.Name,
             Discrete = parameterInfo.Quantized,
-            Automatable = true
+            Automatable = true,
+            // The host reports none of these; they are stored empty, as the columns take no null.
+            Orientation = "",
+            Unit = "",
+            DefaultValue = "",
+            ValueStrings = []
         };
 
         var parameterMapping = new ParameterMapping
@@ -919,6 +923,10 @@ public class MappingService : IMappingService
         }
 
         parameterMapping.ConfigureFromDeviceValue();
+
+        // With no profile loaded there is no page to hold the new mapping.
+        if (_currentProfile == null)
+            return parameterMapping;
 
         // Guarantees a page exists before the unsorted-page lookup and the first-page add below.
         if (_currentProfile!.ProfilePages == null || _currentProfile.ProfilePages.Count == 0)
@@ -1101,10 +1109,9 @@ public class MappingService : IMappingService
                 // Soft buttons map to device indices 12 upward, so button i drives device index i
                 // + 12. Each button is re-sent on every touch event, whether or not it changed.
                 await MapHardwareToDawAsync(i + 12, (ushort)(softButtonStates[i] ? 1 : 0));
-                // This looks only at the first page in the list, not the current page, unlike
-                // MapHardwareToDawAsync.
+                // The mapping is looked up on the current page, as in MapHardwareToDawAsync.
                 ParameterMapping? parameter = _currentProfile?.ProfilePages
-                    .FirstOrDefault()
+                    .FirstOrDefault(p => p.PageIndex == _currentProfile.CurrentPageIndex)
                     ?.ParameterMappings.FirstOrDefault(p => p.DeviceIndex == i + 12);
                 if (parameter != null)
                 {

@@ -36,7 +36,7 @@ public class MappingServiceTests
         public Task SendParameterUpdatesAsync(List<IParameterMapping> mappings, Plugin plugin, Profile profile, LedStates leds, InfoSelectorStates selectors) =>
             Record(Device, string.Join(", ", mappings.Select(m => $"{m.Parameter.Name} = {m.DeviceValue.CurrentValue}")));
         public Task SendPageAsync(Plugin plugin, Profile profile, LedStates leds, InfoSelectorStates selectors, DawType dawType, bool forceRefresh) =>
-            Record(Device, $"page {profile.CurrentPageIndex}");
+            Record(Device, $"page {profile?.CurrentPageIndex}");
         public Task SendClearPageWithTextAsync(string text, LedStates leds, InfoSelectorStates selectors, DawType dawType, uint backgroundImageId = 0) => Record(Device, text);
         public Task SendTextPageAsync(string text, LedStates leds) => Record(Device, text);
         public Task SendBackgroundImageRequestAsync(int imageId) => Task.CompletedTask;
@@ -78,6 +78,12 @@ public class MappingServiceTests
                 new PluginScannerService(logger, new ScannerSettings(1, 30, []), null!), recorder),
             recorder, recorder, profiles, new JsonSettingsService(new ConfigurationBuilder().Build()));
 
+        // With no plugin loaded yet, host updates and an undo state change find no profile.
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.ParameterProcessValueUpdate, Data = new ParameterInfo { Id = 3, Value = 0.5f } });
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.ParameterDisplayValueUpdate, Data = new ParameterInfo { Id = 3, DisplayValue = "50" } });
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.UndoRedoState, Data = new EditHistoryState(true, false) });
+        Assert.Equal(["page "], recorder.Device);
+
         await mapping.ProcessFeedbackAsync(new FeedbackMessage
         {
             Type = FeedbackType.PluginInfo, Data = new DeviceInfo { Name = "Filter", Vendor = "Acme", Version = "1.0.0", Format = PluginFormat.Vst3 }
@@ -98,5 +104,24 @@ public class MappingServiceTests
         Assert.Equal("page 1", recorder.Device[^1]);
         await mapping.HandleDeviceEventsAsync(Events(1u << 16, knob: 0, value: 96));
         Assert.Equal("param 0 = 1", recorder.Daw[^1]);
+
+        // A device of the DAW's own is laid out from the parameters the host reports and stored.
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage
+        {
+            Type = FeedbackType.PluginInfo, Data = new DeviceInfo { Name = "Echo", Vendor = "Ableton", Version = "1.0", Format = PluginFormat.AbletonInternal }
+        });
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.ParameterInfo, Data = new ParameterInfo { Id = 1, Name = "Feedback", Value = 0.5f, Max = 1 } });
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.PluginInfoDone });
+        var echo = (await plugins.GetAllAsync()).Single(p => p.Name == "Echo");
+        Assert.Equal("Feedback", (await profiles.GetDefaultForPluginAsync(echo.Id, ProfileIncludes.All))!.ProfilePages.Single().ParameterMappings.Single().Parameter.Name);
+
+        // One whose host reports no vendor is not stored, yet is switched to.
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage
+        {
+            Type = FeedbackType.PluginInfo, Data = new DeviceInfo { Name = "Saturator", Vendor = "", Version = "1.0", Format = PluginFormat.AbletonInternal }
+        });
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.ParameterInfo, Data = new ParameterInfo { Id = 1, Name = "Drive", Value = 0.5f, Max = 1 } });
+        await mapping.ProcessFeedbackAsync(new FeedbackMessage { Type = FeedbackType.PluginInfoDone });
+        Assert.Equal("page 0", recorder.Device[^1]);
     }
 }

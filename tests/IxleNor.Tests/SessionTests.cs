@@ -98,6 +98,24 @@ public class SessionTests
     }
 
     [Fact]
+    public async Task A_profile_whose_pages_map_nothing_still_starts_the_session()
+    {
+        await RegisterControllerAndPlugin(3);
+        await new SqliteProfileRepository(new IxleNorDbContextFactory(TheProgram.Database)).UpsertAsync(new Profile
+        {
+            PluginId = 1, Name = "Stock", ProfileType = ProfileType.Garrotia, ProfilePages = [new() { PageName = "Empty" }]
+        });
+        using var controller = new Child(Child.RepoFile("stubs/midi/build/controller"), "Knob Box");
+        controller.Output.WaitFor(lines => lines.Contains("ready"));
+
+        await StartProgram(console =>
+        {
+            ChooseControllerAndPlugin(console);
+            console.Output.WaitFor(lines => lines.Contains("Press Enter to stop."));
+        });
+    }
+
+    [Fact]
     public async Task The_ai_option_maps_the_parameters_the_model_chose_repeated_on_spare_knobs_and_is_offered_cached_next_time()
     {
         using var model = new Child(Child.RepoFile("stubs/openai/server.py"), "0");

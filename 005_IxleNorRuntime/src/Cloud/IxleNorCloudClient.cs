@@ -35,7 +35,7 @@ public class IxleNorCloudClient : ICloudProfileService
     public async Task<RankedProfile?> FetchAsync(string pluginIdentifier, CancellationToken ct = default)
     {
         var url = $"{_baseUrl}/ranked-profiles?identifier={Uri.EscapeDataString(pluginIdentifier)}";
-        var response = await _httpClient.GetAsync(url, ct);
+        using var response = await _httpClient.GetAsync(url, ct);
 
         // A missing profile is an expected outcome and yields null; any other non-success status
         // throws.

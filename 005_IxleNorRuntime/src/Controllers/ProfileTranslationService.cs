@@ -32,12 +32,17 @@ public class ProfileTranslationService
     {
         var key = (profile.Id, layout.Id);
         // Keyed by the (profile, layout) pair, so different layouts for one profile translate in
-        // parallel.
-        var semaphore = _locks.GetOrCreate(key, entry =>
+        // parallel. GetOrCreate is not atomic, so it runs under a lock and every caller of one pair
+        // gets the same semaphore.
+        SemaphoreSlim semaphore;
+        lock (_locks)
         {
-            entry.SlidingExpiration = _lockExpiry;
-            return new SemaphoreSlim(1, 1);
-        })!;
+            semaphore = _locks.GetOrCreate(key, entry =>
+            {
+                entry.SlidingExpiration = _lockExpiry;
+                return new SemaphoreSlim(1, 1);
+            })!;
+        }
 
         await semaphore.WaitAsync().ConfigureAwait(false);
         try

@@ -298,11 +298,12 @@ public class SessionRunner(
 
     private static string SourceGridDescription(Core.Profiles.Profile profile)
     {
-        if (profile.ProfilePages is not { Count: > 0 })
+        if (profile.ProfilePages?.Any(p => p.ParameterMappings.Count > 0) != true)
             return "unknown";
 
         // Highest DeviceIndex across all pages plus one, taken as the knob count of the source
-        // grid; pages with no mappings are skipped so Max never runs on an empty set.
+        // grid; pages with no mappings are skipped, and at least one page has some, so Max never
+        // runs on an empty set.
         var deviceIndexUsed   = profile.ProfilePages.Where(p => p.ParameterMappings.Count > 0)
                                                     .Max(p => p.ParameterMappings.Max(m => m.DeviceIndex)) + 1;
         var pageCount = profile.ProfilePages.Count;

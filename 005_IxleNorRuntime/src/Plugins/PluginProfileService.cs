@@ -105,15 +105,15 @@ public class PluginProfileService : IPluginProfileService
     }
 
     /// <summary>
-    /// Throws when the plugin has no stored record, which happens when CreateDefaultPlugin skipped
-    /// saving for an empty vendor.
+    /// A plugin that CreateDefaultPlugin left unsaved, for an empty vendor, has no stored record
+    /// and starts with no parameters.
     /// </summary>
     private async Task<Profile> CreateNativePluginProfile(Plugin plugin, DeviceInfo deviceInfo)
     {
-        var fullPlugin = await _pluginRepository.FindByIdAsync(plugin.Id, PluginIncludes.Parameters)
+        var fullPlugin = plugin.Id == 0 ? null : await _pluginRepository.FindByIdAsync(plugin.Id, PluginIncludes.Parameters)
             ?? throw new Exception("Could not find plugin after creating default");
 
-        plugin.Parameters = fullPlugin.Parameters;
+        plugin.Parameters = fullPlugin?.Parameters ?? [];
 
         var profile = new Profile
         {

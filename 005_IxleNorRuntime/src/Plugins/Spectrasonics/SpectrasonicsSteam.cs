@@ -23,9 +23,11 @@ public static class SpectrasonicsSteam
 
             if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
+                // ApplicationData is ~/.config on macOS, so the user's Library folder is built
+                // from the home folder.
                 return
                 [
-                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+                    Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Application Support"),
                     "/Users/Shared",
                     "/Library/Application Support",
                 ];
