@@ -93,10 +93,12 @@ namespace IxleNor.Data
             // A profile whose Id matches no row is added as new, with its pages and mappings.
             if (existing == null)
             {
-                // The profile, its pages and mappings are new rows; a stored plugin or parameter
-                // they point at is referenced, not inserted again.
+                // The profile, its pages and mappings are new rows; a stored row they point at,
+                // such as the plugin or a parameter, is referenced, not inserted again.
                 db.ChangeTracker.TrackGraph(profile, node => node.Entry.State =
-                    node.Entry.Entity is Plugin or Parameter && node.Entry.IsKeySet ? EntityState.Unchanged : EntityState.Added);
+                    node.Entry.Entity is not (Profile or ProfilePage or ParameterMapping) && node.Entry.IsKeySet
+                        ? EntityState.Unchanged
+                        : EntityState.Added);
             }
             else
             {
