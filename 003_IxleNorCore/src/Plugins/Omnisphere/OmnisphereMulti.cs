@@ -174,7 +174,6 @@ public static class OmnisphereMulti
 
             var body = prolog[(start + "<!--".Length)..end];
 
-            from = start;
             if (!IsMarker(body))
             {
                 from = end + "-->".Length;
